@@ -88,6 +88,8 @@ public class Model {
 
                 for( int i = 0; i < this.extendedMaterials.Length; i++ )
                 {
+                    this.materials[i] = extendedMaterials[i].Material3D;
+                    this.materials[i].Ambient = this.materials[i].Diffuse;
                     if( this.extendedMaterials[i].TextureFilename != null )
                     {
                         // Create texture filename.
@@ -129,8 +131,6 @@ public class Model {
                             this.textures[i] = TextureLoader.FromFile(device, texFilename);
                         }
                     }
-                    this.materials[i] = extendedMaterials[i].Material3D;
-                    this.materials[i].Ambient = this.materials[i].Diffuse;
                 }
             }
         }

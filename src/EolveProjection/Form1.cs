@@ -100,6 +100,20 @@ namespace EvolveProjection
 				
 		private System.ComponentModel.IContainer components;
 
+		[STAThread]
+		static void Main() 
+		{
+			Form1 frm = new Form1();
+			if (!frm.InitializeGraphics()) 
+			{
+				MessageBox.Show("Could not initialize Direct3D.");
+				return;
+			}
+			frm.Show();
+			Application.Idle += new EventHandler(frm.OnApplicationIdle);
+			Application.Run(frm);
+		}
+
 		public Form1()
 		{
 			InitializeComponent();
