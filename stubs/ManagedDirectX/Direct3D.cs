@@ -239,18 +239,18 @@ namespace Microsoft.DirectX.Direct3D
 	public class Texture : IDisposable
 	{
 		public readonly Device Device;
-		public readonly Bitmap Image;
+		readonly Bitmap image;
 		public bool Disposed;
 
 		internal Texture(Device device, Bitmap image)
 		{
 			Device = device;
-			Image = image;
+			this.image = image;
 		}
 
 		public void Dispose()
 		{
-			Image.Dispose();
+			image.Dispose();
 			Disposed = true;
 		}
 	}

@@ -19,12 +19,10 @@ namespace Microsoft.DirectX.DirectInput
 
 	public class Device
 	{
-		public readonly Guid DeviceGuid;
 		public readonly DeviceProperties Properties = new DeviceProperties();
 
 		public Device(Guid deviceGuid)
 		{
-			DeviceGuid = deviceGuid;
 		}
 
 		public void SetCooperativeLevel(Control parent, CooperativeLevelFlags flags)

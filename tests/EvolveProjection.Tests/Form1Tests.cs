@@ -29,6 +29,8 @@ namespace EvolveProjection.Tests
 						Thread.Sleep(300);
 						p.SendXEvent();
 					}
+					if (idle)
+						p.Set("pLightDir", null);	// the loop missed every message: make it fail
 				});
 				other.Start();
 				Application.DoEvents();
@@ -41,7 +43,7 @@ namespace EvolveProjection.Tests
 				Assert.NotNull(p.Get<Mesh>("bannerw1"));
 				Assert.DoesNotContain(null, p.Get<Texture[]>("signs1"));
 				Assert.True(p.Get<Vector3>("pos1").X > 0);
-				Program.AssertColour(Red, p.Shown());
+				Program.AssertColour(Red, p.ShownColour());
 			}
 		}
 
@@ -164,13 +166,13 @@ namespace EvolveProjection.Tests
 			{
 				p.Key(Keys.D1);
 				p.renderFrame();
-				p.Click();
+				p.ClickMouse();
 				Assert.Equal(1, p.Get<int>("projType1"));
 				Assert.NotEqual(0, p.Get<int>("projType2"));
 				p.renderFrame();
-				Program.AssertColour(Color.Black, p.Shown());
+				Program.AssertColour(Color.Black, p.ShownColour());
 				p.Frames(300);
-				Program.AssertColour(Red, p.Shown());
+				Program.AssertColour(Red, p.ShownColour());
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace EvolveProjection.Tests
 			OnKeyDown(new KeyEventArgs(key));
 		}
 
-		public void Click()
+		public void ClickMouse()
 		{
 			OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
 		}
@@ -66,7 +66,7 @@ namespace EvolveProjection.Tests
 		}
 
 		// The colour in the middle of display 1's last frame, as the frame capture saves it.
-		public Color Shown()
+		public Color ShownColour()
 		{
 			string file = Path.GetTempFileName();
 			SurfaceLoader.Save(file, ImageFileFormat.Jpg, Get<Device>("device1").GetBackBuffer(0, 0, BackBufferType.Mono));
