@@ -143,7 +143,7 @@ namespace Microsoft.DirectX.Direct3D
 
 	public class Device : IDisposable
 	{
-		readonly int adapter;
+		Rectangle screen;
 		IntPtr window;
 		Bitmap backBuffer;
 		Texture[] textures = new Texture[2];
@@ -156,7 +156,7 @@ namespace Microsoft.DirectX.Direct3D
 		public Device(int adapter, DeviceType deviceType, IntPtr renderWindowHandle, CreateFlags behaviorFlags, PresentParameters presentationParameters)
 		{
 			Manager.CheckAdapter(adapter);
-			this.adapter = adapter;
+			screen = Screen.AllScreens[adapter].Bounds;
 			window = renderWindowHandle;
 			backBuffer = new Bitmap(presentationParameters.BackBufferWidth, presentationParameters.BackBufferHeight);
 		}
@@ -202,7 +202,7 @@ namespace Microsoft.DirectX.Direct3D
 		{
 			Control control = Control.FromHandle(window);
 			using (Graphics g = control.CreateGraphics())
-				g.DrawImageUnscaled(backBuffer, control.PointToClient(Screen.AllScreens[adapter].Bounds.Location));
+				g.DrawImageUnscaled(backBuffer, control.PointToClient(screen.Location));
 		}
 
 		public Surface GetBackBuffer(int swapChain, int backBufferIndex, BackBufferType type)
