@@ -66,9 +66,14 @@ namespace Microsoft.DirectX.Direct3D
 			}
 		}
 
+		static bool Exists(int adapter)
+		{
+			return adapter >= 0 && adapter < Adapters.Count;
+		}
+
 		internal static void CheckAdapter(int adapter)
 		{
-			if (adapter < 0 || adapter >= Adapters.Count)
+			if (!Exists(adapter))
 				throw new DirectXException("There is no adapter " + adapter + ".");
 		}
 
@@ -82,7 +87,7 @@ namespace Microsoft.DirectX.Direct3D
 		// The back buffer is a bitmap: every adapter takes every depth format.
 		public static bool CheckDeviceFormat(int adapter, DeviceType deviceType, Format adapterFormat, Usage usage, ResourceType resourceType, DepthFormat checkFormat)
 		{
-			return adapter >= 0 && adapter < Adapters.Count;
+			return Exists(adapter);
 		}
 	}
 
