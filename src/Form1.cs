@@ -566,9 +566,9 @@ namespace EvolveProjection
 				float[] deltaLight1 = new float[9];
 				for(int j = 0;j < delta1.Length;j++) 
 				{
-					deltaLight1[j*3] = (float)delta1[j].X;
-					deltaLight1[j*3+1] = (float)delta1[j].Y;
-					deltaLight1[j*3+2] = (float)delta1[j].Z;
+					deltaLight1[j*3] = delta1[j].X;
+					deltaLight1[j*3+1] = delta1[j].Y;
+					deltaLight1[j*3+2] = delta1[j].Z;
 				}
 				effect1.SetValue("g_LightAmbient",lightambient);
 				effect1.SetValue("g_LightDir",deltaLight1);
@@ -587,9 +587,9 @@ namespace EvolveProjection
 					float[] deltaLight2 = new float[9];
 					for(int j = 0;j < delta2.Length;j++) 
 					{
-						deltaLight2[j*3] = (float)delta2[j].X;
-						deltaLight2[j*3+1] = (float)delta2[j].Y;
-						deltaLight2[j*3+2] = (float)delta2[j].Z;
+						deltaLight2[j*3] = delta2[j].X;
+						deltaLight2[j*3+1] = delta2[j].Y;
+						deltaLight2[j*3+2] = delta2[j].Z;
 					}
 					
 					effect2.SetValue("g_LightAmbient",lightambient);
@@ -895,11 +895,11 @@ namespace EvolveProjection
 					moving = false;
 					break;
 				case Keys.E:
-					pos1.Y += (float)move;
+					pos1.Y += move;
 					moving = false;
 					break;
 				case Keys.C:
-					pos1.Y -= (float)move;
+					pos1.Y -= move;
 					moving = false;
 					break;
 				case Keys.F:
@@ -1102,12 +1102,12 @@ namespace EvolveProjection
 					if(distSC < trg / 2.0f) 
 					{
 
-						float x = (float)(distSC / (trg / 2.0f));
+						float x = distSC / (trg / 2.0f);
 						tspeed1 = x * tspeed1 + (1 - x) * cornerspeed;
 					}
 					else if(distSCB < trg)
 					{
-						float x = (float)(distSCB / trg);
+						float x = distSCB / trg;
 						tspeed1 = (1 - x) * cornerspeed + x * tspeed1;
 						float r1 = cornerRot[pbend];
 						float r2 = cornerRot[stage];
@@ -1169,12 +1169,12 @@ namespace EvolveProjection
 					float trg = Math.Min(200.0f,Math.Max(25.0f,distSBSC / 5.0f));
 					if(distSC < trg) 
 					{
-						float x = (float)(distSC / trg);
+						float x = distSC / trg;
 						tspeed2 = (1 - x) * cornerspeed + x * tspeed2;
 					}
 					else if(distSCB < trg)
 					{
-						float x = (float)(distSCB / trg);
+						float x = distSCB / trg;
 						tspeed2 = (1 - x) * cornerspeed + x * tspeed2;
 						float r2 = cornerRot[pbend]+(float)Math.PI;
 						float r1;
