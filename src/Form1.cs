@@ -26,8 +26,8 @@ namespace EvolveProjection
 	{
 		static float defaultheight = 15.0f;
 		static float defaultviewrot = 0.2f;
-		private static Model w1 = null;
-		private static Model w2 = null;
+		private static Model world1 = null;
+		private static Model world2 = null;
 		
 		private static Vector3 pos1 = new Vector3(0,Form1.defaultheight-6.0f,0),pos2 = new Vector3(0,Form1.defaultheight-6.0f,0);
 		private static float rot1=-(float)(Math.PI/2.0),rot2=-(float)Math.PI,bank1 = 0,bank2 = 0; 
@@ -255,7 +255,7 @@ namespace EvolveProjection
 		{
 			
 			if (device1 == null || device1.Disposed) return;
-			if (w1 == null || w1.mesh == null || w1.mesh.Disposed) w1 = new Model("newmodel/world.x",device1);
+			if (world1 == null || world1.mesh == null || world1.mesh.Disposed) world1 = new Model("newmodel/world.x",device1);
 			if (sky1 == null || sky1.mesh == null || sky1.mesh.Disposed) sky1 = new Model("newmodel/skycylinder.x",device1);
 			if (bannern1 == null || bannern1.Disposed) 
 			{
@@ -283,9 +283,9 @@ namespace EvolveProjection
 
 			if (useDevice2)
 			{
-				if (w2 == null || w2.mesh == null || w2.mesh.Disposed) 
+				if (world2 == null || world2.mesh == null || world2.mesh.Disposed) 
 				{
-					w2 = w1.Clone(device2);
+					world2 = world1.Clone(device2);
 				
 					bannern2 = bannern1.Clone(bannern1.Options.Value,bannern1.VertexFormat,device2);
 					bannerw2 = bannerw1.Clone(bannerw1.Options.Value,bannerw1.VertexFormat,device2);
@@ -605,7 +605,7 @@ namespace EvolveProjection
 					{
 						device1.Clear( ClearFlags.Target | ClearFlags.ZBuffer, Color.Navy,  1.0f, 0);
 						device1.Present();
-						draw(device1,effect1,w1,bannern1,bannerw1,pos1,rot1,bank1,sky1,viewMatrix1,signs1);
+						draw(device1,effect1,world1,bannern1,bannerw1,pos1,rot1,bank1,sky1,viewMatrix1,signs1);
 						Surface backBuffer = device1.GetBackBuffer(0 , 0, BackBufferType.Mono);
 						String str;
 						if (i < 10) str = "00" + i;
@@ -620,11 +620,11 @@ namespace EvolveProjection
 					lastTime = currentTime;
 				}
 
-				draw(device1,effect1,w1,bannern1,bannerw1,pos1,rot1,bank1,sky1,viewMatrix1,signs1);
+				draw(device1,effect1,world1,bannern1,bannerw1,pos1,rot1,bank1,sky1,viewMatrix1,signs1);
 				device1.Present();
 				if (device2 != null && useDevice2) 
 				{
-					draw(device2,effect2,w2,bannern2,bannerw2,pos2,rot2,bank2,sky2,viewMatrix2,signs2);
+					draw(device2,effect2,world2,bannern2,bannerw2,pos2,rot2,bank2,sky2,viewMatrix2,signs2);
 					device2.Present();
 				}					
 			}
@@ -860,9 +860,9 @@ namespace EvolveProjection
 			{
 				case Keys.Escape:
 					effect1.Dispose();
-					w1.Dispose();
+					world1.Dispose();
 					device1.Dispose();
-					if (useDevice2 && w2 != null) w2.Dispose();
+					if (useDevice2 && world2 != null) world2.Dispose();
 					Close();
 					break;
 				

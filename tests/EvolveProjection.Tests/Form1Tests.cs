@@ -37,7 +37,7 @@ namespace EvolveProjection.Tests
 				p.OnApplicationIdle(null, EventArgs.Empty);
 				idle = false;
 				other.Join();
-				Assert.Equal("newmodel/world.x", p.Get<Model>("w1").meshfilename);
+				Assert.Equal("newmodel/world.x", p.Get<Model>("world1").meshfilename);
 				Assert.Equal("newmodel/skycylinder.x", p.Get<Model>("sky1").meshfilename);
 				Assert.NotNull(p.Get<Mesh>("bannern1"));
 				Assert.NotNull(p.Get<Mesh>("bannerw1"));
@@ -250,12 +250,12 @@ namespace EvolveProjection.Tests
 			p.renderFrame();
 			Effect effect1 = p.Get<Effect>("effect1");
 			Device device1 = p.Get<Device>("device1");
-			Model w1 = p.Get<Model>("w1"), w2 = p.Get<Model>("w2");
+			Model world1 = p.Get<Model>("world1"), world2 = p.Get<Model>("world2");
 			p.Key(Keys.Escape);
 			Assert.True(effect1.Disposed);
 			Assert.True(device1.Disposed);
-			Assert.Null(w1.mesh);
-			Assert.Null(w2.mesh);
+			Assert.Null(world1.mesh);
+			Assert.Null(world2.mesh);
 			Assert.True(p.IsDisposed);
 		}
 
@@ -269,7 +269,7 @@ namespace EvolveProjection.Tests
 				Device device2 = p.Get<Device>("device2");
 				Assert.NotSame(p.Get<Device>("device1"), device2);
 				Assert.NotSame(p.Get<Effect>("effect1"), p.Get<Effect>("effect2"));
-				Assert.Same(device2, p.Get<Model>("w2").device);
+				Assert.Same(device2, p.Get<Model>("world2").device);
 				Assert.Same(device2, p.Get<Model>("sky2").device);
 				Assert.Same(device2, p.Get<Mesh>("bannern2").Device);
 				Assert.Same(device2, p.Get<Mesh>("bannerw2").Device);

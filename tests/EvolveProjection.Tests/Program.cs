@@ -24,8 +24,8 @@ namespace EvolveProjection.Tests
 			// what an earlier test left in the static fields
 			Set("moving", true);
 			Set("changeFlag", false);
-			Set("w1", null);
-			Set("w2", null);
+			Set("world1", null);
+			Set("world2", null);
 			Assert.True(InitializeGraphics());
 		}
 
