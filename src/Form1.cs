@@ -644,16 +644,16 @@ namespace EvolveProjection
 			w.Draw(e);
 			
 			d.Material = bannermat;
-			drawSign(bn,545,265,true,signtextures[0],signtextures[4],pos,rot,bank,viewMatrix,e,d);
-			drawSign(bn,-270,590,false,signtextures[0],signtextures[5],pos,rot,bank,viewMatrix,e,d);
-			drawSign(bn,305,545,false,signtextures[0],signtextures[9],pos,rot,bank,viewMatrix,e,d);
-			drawSign(bn,-435,440,true,signtextures[0],signtextures[10],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,-500,-80,false,signtextures[0],signtextures[1],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,-550,-465,false,signtextures[0],signtextures[6],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,-395,-850,true,signtextures[0],signtextures[2],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,-150,-770,false,signtextures[0],signtextures[7],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,30,-335,false,signtextures[0],signtextures[3],pos,rot,bank,viewMatrix,e,d);
-			drawSign2(bw,290,-30,true,signtextures[0],signtextures[8],pos,rot,bank,viewMatrix,e,d);
+			drawNarrowSign(bn,545,265,true,signtextures[0],signtextures[4],pos,rot,bank,viewMatrix,e,d);
+			drawNarrowSign(bn,-270,590,false,signtextures[0],signtextures[5],pos,rot,bank,viewMatrix,e,d);
+			drawNarrowSign(bn,305,545,false,signtextures[0],signtextures[9],pos,rot,bank,viewMatrix,e,d);
+			drawNarrowSign(bn,-435,440,true,signtextures[0],signtextures[10],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,-500,-80,false,signtextures[0],signtextures[1],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,-550,-465,false,signtextures[0],signtextures[6],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,-395,-850,true,signtextures[0],signtextures[2],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,-150,-770,false,signtextures[0],signtextures[7],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,30,-335,false,signtextures[0],signtextures[3],pos,rot,bank,viewMatrix,e,d);
+			drawWideSign(bw,290,-30,true,signtextures[0],signtextures[8],pos,rot,bank,viewMatrix,e,d);
 
 			wMatrix = Microsoft.DirectX.Matrix.Scaling(100,100,100)*Microsoft.DirectX.Matrix.RotationX(turnRight)*Microsoft.DirectX.Matrix.Translation(-pos)*Microsoft.DirectX.Matrix.Translation(0,-115,-150)*Microsoft.DirectX.Matrix.RotationY(rot)*Microsoft.DirectX.Matrix.RotationZ(bank);
 			if (sky != null) 
@@ -1256,7 +1256,7 @@ namespace EvolveProjection
 					break;
 			}
 		}
-		private void drawSign(Mesh b, float x, float y, bool turn, Microsoft.DirectX.Direct3D.Texture t1,Microsoft.DirectX.Direct3D.Texture t2,Vector3 pos, float rot, float bank, Matrix viewMatrix,Effect e,Microsoft.DirectX.Direct3D.Device d) 
+		private void drawNarrowSign(Mesh b, float x, float y, bool turn, Microsoft.DirectX.Direct3D.Texture t1,Microsoft.DirectX.Direct3D.Texture t2,Vector3 pos, float rot, float bank, Matrix viewMatrix,Effect e,Microsoft.DirectX.Direct3D.Device d) 
 		{
 			// half height = 2.705
 			// half w = 0.545
@@ -1286,7 +1286,7 @@ namespace EvolveProjection
 			d.SetTexture(0,null);
 		}
 
-		private void drawSign2(Microsoft.DirectX.Direct3D.Mesh b, float x, float y, bool turn, Microsoft.DirectX.Direct3D.Texture t1,Microsoft.DirectX.Direct3D.Texture t2,Vector3 pos, float rot, float bank, Matrix viewMatrix,Effect e,Microsoft.DirectX.Direct3D.Device d) 
+		private void drawWideSign(Microsoft.DirectX.Direct3D.Mesh b, float x, float y, bool turn, Microsoft.DirectX.Direct3D.Texture t1,Microsoft.DirectX.Direct3D.Texture t2,Vector3 pos, float rot, float bank, Matrix viewMatrix,Effect e,Microsoft.DirectX.Direct3D.Device d) 
 		{
 			Matrix turnMatrix;
 			if(turn) turnMatrix = Matrix.RotationY(turnLeft); else turnMatrix = Matrix.Identity;
