@@ -659,7 +659,7 @@ namespace EvolveProjection
 			if (sky != null) 
 			{
 				d.Transform.World = wMatrix * Microsoft.DirectX.Matrix.Scaling(0.7f,1,0.7f);
-				d.Transform.View = Microsoft.DirectX.Matrix.RotationX(0.2f);
+				d.Transform.View = Microsoft.DirectX.Matrix.RotationX(defaultviewrot);
 				sky.Draw();
 				d.Transform.View = viewMatrix;
 
